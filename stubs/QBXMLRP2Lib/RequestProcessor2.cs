@@ -47,13 +47,13 @@ namespace QBXMLRP2Lib
             XmlElement qbXMLMsgsRs = responseDoc.CreateElement("QBXMLSubscriptionMsgsRs");
             qbXML.AppendChild(qbXMLMsgsRs);
 
+            var lines = File.ReadAllLines(subscriptionsPath).ToList();
             foreach (XmlElement subscriptionDelRq in requestDoc.GetElementsByTagName("SubscriptionDelRq"))
             {
                 string subscriberID = subscriptionDelRq["SubscriberID"].InnerText;
                 string subscriptionType = subscriptionDelRq["SubscriptionType"].InnerText;
 
                 // The versions line is never a subscription, so the search starts after it.
-                var lines = File.ReadAllLines(subscriptionsPath).ToList();
                 int found = lines.FindIndex(1, line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                     .SequenceEqual(new[] { subscriberID, subscriptionType }));
 

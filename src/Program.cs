@@ -66,12 +66,11 @@ namespace EvenUnsubscriber
                     string statusSeverity = _attributes.GetNamedItem("statusSeverity").Value;
                     string statusMessage = _attributes.GetNamedItem("statusMessage").Value;
 
-                    // retVal is overwritten per subscription type, so the last nonzero status
-                    // wins: Data returning 3120 and UI returning another error gives 1, while the
-                    // reverse order gives 3120.
+                    // A failure from any subscription type gives 1, whatever the other type
+                    // returns; 3120 is kept only while no type has failed.
                     if (statusCode != "0" && bSilent == false)
                     {
-                        if (statusCode == "3120")
+                        if (statusCode == "3120" && retVal != 1)
                         {
                             // Only 3120 is passed through as the exit code; every other nonzero
                             // status collapses to 1.

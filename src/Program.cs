@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Xml;
-using System.Text;
 
 namespace EvenUnsubscriber
 {
@@ -53,8 +52,7 @@ namespace EvenUnsubscriber
 
                 foreach (QBSubscriptionType subType in subTypes)
                 {
-                    StringBuilder strRequest = new StringBuilder(GetSubscriptionDeleteXML(subType, xmlVersion));
-                    string strResponse = sessionManager.ProcessSubscription(strRequest.ToString());
+                    string strResponse = sessionManager.ProcessSubscription(GetSubscriptionDeleteXML(subType, xmlVersion));
 
                     XmlDocument unsubscribeResp = new XmlDocument();
                     unsubscribeResp.LoadXml(strResponse);

@@ -59,10 +59,10 @@ namespace EvenUnsubscriber
 
                     XmlNodeList qbxmlList = unsubscribeResp.GetElementsByTagName("SubscriptionDelRs");
                     //Check the resulting statusMessage
-                    XmlAttributeCollection _attributes = qbxmlList.Item(0).Attributes;
-                    string statusCode = _attributes.GetNamedItem("statusCode").Value;
-                    string statusSeverity = _attributes.GetNamedItem("statusSeverity").Value;
-                    string statusMessage = _attributes.GetNamedItem("statusMessage").Value;
+                    XmlAttributeCollection attributes = qbxmlList.Item(0).Attributes;
+                    string statusCode = attributes.GetNamedItem("statusCode").Value;
+                    string statusSeverity = attributes.GetNamedItem("statusSeverity").Value;
+                    string statusMessage = attributes.GetNamedItem("statusMessage").Value;
 
                     // A failure from any subscription type gives 1, whatever the other type
                     // returns; 3120 is kept only while no type has failed.

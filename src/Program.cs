@@ -144,8 +144,7 @@ namespace EvenUnsubscriber
             // Data and UI produce the text "Data" and "UI".
             SubscriptionDelRq.AppendChild(doc.CreateElement("SubscriptionType")).InnerText = subscriptionType.ToString();
 
-            string strRequest = doc.OuterXml;
-            return strRequest;
+            return doc.OuterXml;
         }
 
 

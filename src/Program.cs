@@ -21,14 +21,13 @@ namespace EvenUnsubscriber
         static void Main(string[] args)
         {
             var window = GetConsoleWindow();
-            int exitStatus = 0;
             // The window is hidden before any connection work so it stays hidden while the SDK
             // call runs; the process exit code is the only outcome reported.
             ShowWindow(window, SW_HIDE);
 
             // Silent is false, so a nonzero statusCode from either subscription type is turned
             // into a return value; an empty errorLogPath is passed through unused.
-            exitStatus = UnsubscribeForEvents(new List<QBSubscriptionType>() { QBSubscriptionType.Data, QBSubscriptionType.UI }, false, "", "Sample Integration Engine for use with QuickBooks");
+            int exitStatus = UnsubscribeForEvents(new List<QBSubscriptionType>() { QBSubscriptionType.Data, QBSubscriptionType.UI }, false, "", "Sample Integration Engine for use with QuickBooks");
             Environment.Exit(exitStatus);
         }
 
